@@ -42,7 +42,7 @@ public static class Host {
                 Show();
                 return;
         }
-        var target = GameObject.Find(words[0]) ?? throw new Exception("no active object " + words[0]);
+        var target = (GameObject)Convert(words[0], typeof(GameObject));
         var args = words.Skip(2).ToArray();
         foreach (var part in target.GetComponents<Component>()) {
             // An overload is chosen by the number of arguments; a Vector3[] takes the rest.
@@ -191,9 +191,10 @@ public static class Host {
             treeInstances = new[] { Tree(0.2f, 0.2f, 0), Tree(0.5f, 0.6f, 1), Tree(0.8f, 0.3f, 0) }
         };
         var lightmap = new Texture2D(10, 10, TextureFormat.RGBA32, false);
+        var trees = data.treeInstances;
         for (int x = 0; x < 10; x++)
             for (int y = 0; y < 10; y++) {
-                bool shadow = data.treeInstances.Any(t => Math.Abs(t.position.x * 10 - x) <= 1 && Math.Abs(t.position.z * 10 - y) <= 1);
+                bool shadow = trees.Any(t => Math.Abs(t.position.x * 10 - x) <= 1 && Math.Abs(t.position.z * 10 - y) <= 1);
                 lightmap.SetPixel(x, y, shadow ? new Color(0.2f, 0.2f, 0.2f) : new Color(0.9f, 0.9f, 0.9f));
             }
         LightmapSettings.lightmaps = new[] { new LightmapData { lightmapColor = lightmap } };
