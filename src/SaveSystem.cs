@@ -21,7 +21,7 @@ public static class SaveSystem {
                 if (File.Exists(FilePath)) {
                     foreach (var line in File.ReadAllLines(FilePath)) {
                         var pair = line.Split('=', 2);
-                        values[pair[0]] = pair[1];
+                        if (pair.Length == 2) values[pair[0]] = pair[1];
                     }
                 }
             }

@@ -60,7 +60,7 @@ public class JobTests {
 
     [Fact]
     public void DailyReward() {
-        Assert.Contains("RewardAlert", Run("show;load Menu", $"StartTime={twoDaysAgo}\nFirstStart=1\nDaily=3", "DailyRewardOpened=0")[1]);
+        Assert.Contains("RewardAlert", Run("show;load Menu", $"StartTime={twoDaysAgo}\nFirstStart=1\n\nDaily=3", "DailyRewardOpened=0")[1]);
         Assert.Contains($"StartTime={today}\nFirstStart=1\nDaily=4", Saved());
     }
 
