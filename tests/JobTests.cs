@@ -12,7 +12,7 @@ using Xunit;
 /// Menu jobs run the example in a new folder and type its commands; terrain jobs and the rules run
 /// in this process, on the example's scenes.
 /// </summary>
-public class JobTests {
+public class JobTests : IDisposable {
 
     static JobTests() => SceneManager.sceneLoaded += Host.Build;
 
@@ -21,7 +21,10 @@ public class JobTests {
 
     /// Runs the example in a folder holding the given save and PlayerPrefs; returns its output cut at each show.
     static string[] Run(string commands, string save = null, string prefs = null, int memory = 4000, bool sameFolder = false) {
-        if (!sameFolder) dir = Directory.CreateTempSubdirectory().FullName;
+        if (!sameFolder) {
+            Leave();
+            dir = Directory.CreateTempSubdirectory().FullName;
+        }
         if (save != null) File.WriteAllText(Path.Combine(dir, "save.txt"), save);
         if (prefs != null) File.WriteAllText(Path.Combine(dir, "PlayerPrefs.txt"), prefs);
         var process = Process.Start(new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "example.dll")) {
@@ -31,6 +34,14 @@ public class JobTests {
         process.StandardInput.Close();
         return process.StandardOutput.ReadToEnd().Split("scene ");
     }
+
+    /// Removes the last run's folder, so the tests leave no temp folders behind.
+    static void Leave() {
+        if (dir != null) Directory.Delete(dir, true);
+        dir = null;
+    }
+
+    public void Dispose() => Leave();
 
     static string Saved(string file = "save.txt") => File.ReadAllText(Path.Combine(dir, file));
 
