@@ -4,10 +4,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-/// <summary>
-/// Does the engine's part: builds the scenes Menu and Terrain as their scene files would, runs
-/// frames, and turns each line of standard input into what a click, a key or the inspector does.
-/// </summary>
+/// Does the engine's part: builds the scenes Menu and Terrain, runs frames, and turns each input
+/// line into what a click, a key or the inspector does.
 public static class Host {
 
     static readonly List<GameObject> roots = new();

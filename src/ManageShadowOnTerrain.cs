@@ -134,7 +134,13 @@ public class ManageShadowOnTerrain : MonoBehaviour {
         if (!texture) {
             Texture2D current = lightmaps[instance.terrain.lightmapIndex].lightmapColor;
             texture = new Texture2D(current.width, current.height, current.format, true);
-            Graphics.CopyTexture(current, texture);
+            // A baked lightmap is not readable; its pixels come back through a render texture.
+            RenderTexture rt = RenderTexture.GetTemporary(current.width, current.height);
+            Graphics.Blit(current, rt);
+            RenderTexture.active = rt;
+            texture.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
+            RenderTexture.active = null;
+            RenderTexture.ReleaseTemporary(rt);
         }
 
 

@@ -63,12 +63,24 @@ public class Texture2D : Object {
     int At(int x, int y) => (y % height + height) % height * width + (x % width + width) % width;
     public Color GetPixel(int x, int y) => pixels[At(x, y)];
     public void SetPixel(int x, int y, Color color) => pixels[At(x, y)] = color;
-    /// The engine uploads the pixels to the GPU here; there is none.
     public void Apply() { }
+
+    public void ReadPixels(Rect source, int destX, int destY) {
+        for (int y = 0; y < source.height; y++)
+            for (int x = 0; x < source.width; x++)
+                SetPixel(destX + x, destY + y, RenderTexture.active.GetPixel((int)source.x + x, (int)source.y + y));
+    }
+}
+
+public class RenderTexture : Texture2D {
+    public static RenderTexture active;
+    RenderTexture(int width, int height) : base(width, height, TextureFormat.RGBA32, false) { }
+    public static RenderTexture GetTemporary(int width, int height) => new(width, height);
+    public static void ReleaseTemporary(RenderTexture temp) { }
 }
 
 public static class Graphics {
-    public static void CopyTexture(Texture2D src, Texture2D dst) => src.pixels.CopyTo(dst.pixels, 0);
+    public static void Blit(Texture2D source, RenderTexture dest) => source.pixels.CopyTo(dest.pixels, 0);
 }
 
 public class LightmapData {

@@ -292,6 +292,11 @@ public struct Vector2 {
     public Vector2(float x, float y) { this.x = x; this.y = y; }
 }
 
+public struct Rect {
+    public float x, y, width, height;
+    public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+}
+
 public struct Vector3 {
     public float x, y, z;
     public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }

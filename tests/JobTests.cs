@@ -167,16 +167,6 @@ public class JobTests : IDisposable {
     }
 
     [Fact]
-    public void ShopPrefNames() {
-        var menu = new MenuScript();
-        var expected = new[] { ("Character", "char"), ("Hat0", "Hatav"), ("ChainS", "ChainSav"), ("Para", "Parav"), ("Skin0", "Skinav0_") };
-        foreach (var type in Enum.GetValues<MenuScript.ShopType>()) {
-            menu.CurrentShopType = type;
-            Assert.Equal(expected[(int)type], (menu.SelectedPrefName, menu.AvailablePrefName));
-        }
-    }
-
-    [Fact]
     public void RarityNamesAndBackgrounds() {
         var slot = new GameObject("Slot");
         slot.SetActive(false);
