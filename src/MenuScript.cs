@@ -122,7 +122,7 @@ public class MenuScript : MonoBehaviour {
         Debug.Log(" Last claim was " + ((long)ts.TotalHours) + " hours ago.");
         // Whole days since the last claim. Example: 50 hours gives 2, but only one Daily step is
         // granted.
-        int numberOfDayz = (int)(Math.Abs(ts.TotalHours) / 24);
+        int numberOfDayz = (int)(ts.TotalHours / 24);
         Debug.LogError("keramia " + numberOfDayz);
         if (numberOfDayz >= 1)
         {
