@@ -25,7 +25,7 @@ public class ManageShadowOnTerrain : MonoBehaviour {
     [SerializeField]
     Material[] TreeMaterials;
 
-    Coroutine waitc, waitc2;
+    Coroutine hideCoroutine, shadowCoroutine;
 
     List<Vector3[]> PolyChecks = new List<Vector3[]>();
 
@@ -38,10 +38,8 @@ public class ManageShadowOnTerrain : MonoBehaviour {
         MeshRenderer mr = obj.AddComponent<MeshRenderer>();
         TerrainData td = instance.terrain.terrainData;
         TreeInstance t = td.treeInstances[id];
-        GameObject pre = td.treePrototypes[t.prototypeIndex].prefab;
         mf.sharedMesh = instance.TreeMeshes[t.prototypeIndex];
-        Material mat = instance.TreeMaterials[t.prototypeIndex];
-        mr.material = mat;
+        mr.material = instance.TreeMaterials[t.prototypeIndex];
         Color color = t.color;
         color.r *= 0.9f;
         color.g *= 0.9f;
@@ -63,21 +61,21 @@ public class ManageShadowOnTerrain : MonoBehaviour {
     
 
     /// <summary>
-    /// Even-odd ray cast on the XZ plane: each edge crossed to the right of (x, z) flips c. The y
-    /// values are ignored.
+    /// Even-odd ray cast on the XZ plane: each edge crossed to the right of (x, z) flips inside.
+    /// The y values are ignored.
     /// </summary>
     static bool Pnpoly(ref Vector3[] poly, float x, float z)
     {
         int i, j, nvert = poly.Length;
-        bool c = false;
+        bool inside = false;
         for (i = 0, j = nvert - 1; i < nvert; j = i++)
         {
             // The first test is true only for edges straddling z, so the division never sees two
             // equal z values.
             if (((poly[i].z > z) != (poly[j].z > z)) && (x < (poly[j].x - poly[i].x) * (z - poly[i].z) / (poly[j].z - poly[i].z) + poly[i].x))
-                c = !c;
+                inside = !inside;
         }
-        return c;
+        return inside;
     }
 
     public void CopyTreeInstances() {
@@ -95,37 +93,36 @@ public class ManageShadowOnTerrain : MonoBehaviour {
         if (instance.terrain != null) {
             instance.HideTree.Add(id);
             // Only one coroutine runs at a time; later ids join the pending list.
-            if (instance.waitc == null)
+            if (instance.hideCoroutine == null)
             {
-                instance.waitc = instance.StartCoroutine(instance.Wait());
+                instance.hideCoroutine = instance.StartCoroutine(instance.HideTrees());
             }
             
         }
     }
 
 
-    IEnumerator Wait() {
+    IEnumerator HideTrees() {
         yield return new WaitForSeconds(0.05f);
-        Terrain terran = Terrain.activeTerrain;
         TerrainData data = instance.terrain.terrainData;
-        var treei = data.treeInstances;
+        var trees = data.treeInstances;
         for (var i = 0; i < HideTree.Count; i++)
         {
             // Trees are sunk 200 units rather than removed, so indices of the other tree instances
             // stay valid.
-            treei[HideTree[i]].position += Vector3.down * 200;
+            trees[HideTree[i]].position += Vector3.down * 200;
         }
         // treeInstances returns a copy, so the edited array has to be written back for the change
         // to show.
-        data.treeInstances = treei;
+        data.treeInstances = trees;
         instance.terrain.terrainData = data;
 
         HideTree.Clear();
         // Clearing the handle lets the next DeleteTree start a new batch.
-        waitc = null;
+        hideCoroutine = null;
     }
 
-    IEnumerator Wait2()
+    IEnumerator RemoveShadows()
     {
         yield return new WaitForSeconds(0.5f);
         LightmapData[] lightmaps = LightmapSettings.lightmaps;
@@ -151,35 +148,33 @@ public class ManageShadowOnTerrain : MonoBehaviour {
 
         for (int op = 0; op < PolyChecks.Count; op++) {
             Vector3[] poly = PolyChecks[op];
-            // Despite the names, maxX/maxZ end as the smallest coordinates and minX/minZ as the
-            // largest; together they form the polygon's bounding box.
-            float maxX = poly[0].x;
-            float minX = maxX;
-            float maxZ = poly[0].z;
-            float minZ = maxZ;
+            float minX = poly[0].x;
+            float maxX = minX;
+            float minZ = poly[0].z;
+            float maxZ = minZ;
 
             // Fill colour is sampled at the first vertex, taken as unshadowed ground.
-            Color color = texture.GetPixel(Mathf.RoundToInt((maxX - tpos.x) * widthScale), Mathf.RoundToInt((maxZ - tpos.z) * heightScale));
+            Color color = texture.GetPixel(Mathf.RoundToInt((minX - tpos.x) * widthScale), Mathf.RoundToInt((minZ - tpos.z) * heightScale));
             for (int i = 1; i < poly.Length; i++)
             {
                 float w = poly[i].x;
-                if (maxX > w)
-                    maxX = w;
-                if (minX < w)
+                if (minX > w)
                     minX = w;
+                if (maxX < w)
+                    maxX = w;
                 w = poly[i].z;
-                if (maxZ > w)
-                    maxZ = w;
-                if (minZ < w)
+                if (minZ > w)
                     minZ = w;
+                if (maxZ < w)
+                    maxZ = w;
             }
-            minX = Mathf.RoundToInt((minX - tpos.x)* widthScale);
-            minZ = Mathf.RoundToInt((minZ - tpos.z) * heightScale);
+            maxX = Mathf.RoundToInt((maxX - tpos.x)* widthScale);
+            maxZ = Mathf.RoundToInt((maxZ - tpos.z) * heightScale);
             // The box is walked in texel space, and each texel centre is mapped back to world
             // space for the polygon test. The upper bounds are exclusive.
-            for (int i = Mathf.RoundToInt((maxZ - tpos.z) * heightScale); i < minZ; i++)
+            for (int i = Mathf.RoundToInt((minZ - tpos.z) * heightScale); i < maxZ; i++)
             {
-                for (int k = Mathf.RoundToInt((maxX - tpos.x) * widthScale); k < minX; k++)
+                for (int k = Mathf.RoundToInt((minX - tpos.x) * widthScale); k < maxX; k++)
                 {
                     if (Pnpoly(ref poly, k/widthScale + tpos.x, i/heightScale+tpos.z))
                     {
@@ -198,7 +193,7 @@ public class ManageShadowOnTerrain : MonoBehaviour {
         // The lightmaps array is a copy, so it has to be assigned back to take effect.
         LightmapSettings.lightmaps = lightmaps;
         
-        waitc2 = null;
+        shadowCoroutine = null;
     }
     public static void RemoveShadow(Vector3[] poly)
     {
@@ -208,9 +203,9 @@ public class ManageShadowOnTerrain : MonoBehaviour {
             return;
         }
         instance.PolyChecks.Add(poly);
-        if (instance.waitc2 == null)
+        if (instance.shadowCoroutine == null)
         {
-            instance.waitc2 = instance.StartCoroutine(instance.Wait2());
+            instance.shadowCoroutine = instance.StartCoroutine(instance.RemoveShadows());
         }
     }
 
@@ -226,26 +221,26 @@ public class ManageShadowOnTerrain : MonoBehaviour {
         // Tree positions are stored normalised 0..1 over terrain size, hence the subtract and
         // divide.
         TerrainData data = terrain.terrainData;
-        TreeInstance[] treei = data.treeInstances;
-        Vector3 Scale = terrain.terrainData.size;
+        TreeInstance[] trees = data.treeInstances;
+        Vector3 scale = terrain.terrainData.size;
         for (int i = 0; i < data.treeInstanceCount; i++) {
             for (int o = 0; o < repairTrees.Length; o++)
             {
                 // At most one TreeScript is applied per tree index; the first match wins.
                 if (repairTrees[o].id == i) {
-                    Vector3 posi = repairTrees[o].transform.position;
-                    posi -= terrain.GetPosition();
-                    posi.x /= Scale.x;
-                    posi.y /= Scale.y;
-                    posi.z /= Scale.z;
-                    treei[i].position = posi;
+                    Vector3 position = repairTrees[o].transform.position;
+                    position -= terrain.GetPosition();
+                    position.x /= scale.x;
+                    position.y /= scale.y;
+                    position.z /= scale.z;
+                    trees[i].position = position;
                     break;
                 }
             }
 
         }
 
-        data.treeInstances = treei;
+        data.treeInstances = trees;
         terrain.terrainData = data;
     }
 }
