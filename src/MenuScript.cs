@@ -21,7 +21,7 @@ public class MenuScript : MonoBehaviour {
 	AudioSource audioSource;
 	public static int ScreenW, ScreenH;
 	public GameObject BuyButton, Donthaveenught;
-    public static MenuScript instatiate;
+    public static MenuScript instance;
     public int debugTime;
     public GameObject InstagramAlert, RewardAlert;
 	[SerializeField]
@@ -77,21 +77,21 @@ public class MenuScript : MonoBehaviour {
         // SaveSystem once, and then the marker is deleted.
         if (PlayerPrefs.HasKey("StartTime"))
         {
-            var strings = new string[] { "noads", "char0", "char1", "char2", "char3", "Hat0", "Hat1", "Hat2", "Hat3", "Hat4", "Hat5", "Hat6", "Hat7", "Hat8", "Hat9", "Hat10", "Hat11", "Hat12", "Hat13", "Hat14", "Hat15", "Hat16", "Hat17", "Hat18", "Hat19", "Hat20", "Hat21", "Hat22", "Hat23", "Hat24", "Hat25", "Hat26", "characters", "DailyUsed0", "DailyUsed1", "DailyUsed2", "DailyUsed3", "DailyUsed4", "DailyUsed5", "DailyUsed6", "Daily", "infinityrecord", "multirecord", "rocketrecord", "Insta", "uploadedScoreR", "uploadedNameR", "uploadedScoreI", "uploadedNameI", "uploadedScoreM", "uploadedNameM", "momo", "Share", "Character"};
-            var strings2 = new string []{ "StartTime" };
+            var intKeys = new string[] { "noads", "char0", "char1", "char2", "char3", "Hat0", "Hat1", "Hat2", "Hat3", "Hat4", "Hat5", "Hat6", "Hat7", "Hat8", "Hat9", "Hat10", "Hat11", "Hat12", "Hat13", "Hat14", "Hat15", "Hat16", "Hat17", "Hat18", "Hat19", "Hat20", "Hat21", "Hat22", "Hat23", "Hat24", "Hat25", "Hat26", "characters", "DailyUsed0", "DailyUsed1", "DailyUsed2", "DailyUsed3", "DailyUsed4", "DailyUsed5", "DailyUsed6", "Daily", "infinityrecord", "multirecord", "rocketrecord", "Insta", "uploadedScoreR", "uploadedNameR", "uploadedScoreI", "uploadedNameI", "uploadedScoreM", "uploadedNameM", "momo", "Share", "Character"};
+            var stringKeys = new string []{ "StartTime" };
 
-            for (var i = 0; i < strings.Length; i++)
+            for (var i = 0; i < intKeys.Length; i++)
             {
-                if (PlayerPrefs.HasKey(strings[i])) {
-                    SaveSystem.SetInt(strings[i], PlayerPrefs.GetInt(strings[i]));
+                if (PlayerPrefs.HasKey(intKeys[i])) {
+                    SaveSystem.SetInt(intKeys[i], PlayerPrefs.GetInt(intKeys[i]));
                 }
             }
 
-            for (var i = 0; i < strings2.Length; i++)
+            for (var i = 0; i < stringKeys.Length; i++)
             {
-                if (PlayerPrefs.HasKey(strings2[i]))
+                if (PlayerPrefs.HasKey(stringKeys[i]))
                 {
-                    SaveSystem.SetString(strings2[i], PlayerPrefs.GetString(strings2[i]));
+                    SaveSystem.SetString(stringKeys[i], PlayerPrefs.GetString(stringKeys[i]));
                 }
             }
 
@@ -115,9 +115,7 @@ public class MenuScript : MonoBehaviour {
         DateTime oldDate = DateTime.ParseExact(SaveSystem.GetString("StartTime"), "O", CultureInfo.InvariantCulture);
         DateTime newDate = DateTime.Now;
         // debugTime hours are added to the current time to simulate elapsed days.
-        TimeSpan diffForDebug = new TimeSpan(debugTime, 0, 0);
-
-        TimeSpan ts = newDate.AddHours(diffForDebug.TotalHours) - oldDate;
+        TimeSpan ts = newDate.AddHours(debugTime) - oldDate;
 
         Debug.Log(" Last claim was " + ((long)ts.TotalHours) + " hours ago.");
         // Whole days since the last claim. Example: 50 hours gives 2, but only one Daily step is
@@ -137,7 +135,7 @@ public class MenuScript : MonoBehaviour {
                 PlayerPrefs.SetInt("DailyRewardOpened", 1);
             }
         }
-        instatiate = this;
+        instance = this;
 		Screen.sleepTimeout = -1;
 		audioSource = GetComponent<AudioSource>();
         // The menu needs a free, visible cursor even after leaving a match that locked it.
@@ -389,14 +387,11 @@ public class MenuScript : MonoBehaviour {
     /// </summary>
     public void ShowShopItem(GameObject pref, int index) {
 
-        foreach (var t in ItemShowPos) {
-            var go = (Transform)t;
-            if (go.childCount > 0) {
-                foreach (var c in go)
+        foreach (Transform slot in ItemShowPos) {
+            if (slot.childCount > 0) {
+                foreach (Transform child in slot)
                 {
-                    var co = (Transform)c;
-
-                    Destroy(co.gameObject);
+                    Destroy(child.gameObject);
                 }
             }
 
