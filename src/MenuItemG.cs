@@ -8,7 +8,7 @@ public class MenuItemG : MonoBehaviour {
 	public int index;
 	public bool Exist = true;
 	public bool SelectItem;
-	int sid;
+	int itemId;
 	public Image ItemImage;
 	public Color notExistColor;
     /// <summary>
@@ -19,10 +19,10 @@ public class MenuItemG : MonoBehaviour {
     public Text ButtonText, ButtonText2, ButtonText3;
 
 	public void Set(int id) {
-		sid = id;
+		itemId = id;
 		// The empty slot returns early, keeping the text and sprite of any earlier item out of it.
 		if (id == -1) {
-            itembg.GetComponent<Image>().sprite = weaponItems.ItemBgs[0];
+            itembg.sprite = weaponItems.ItemBgs[0];
             itemsprite.gameObject.SetActive(false);
             ButtonText.text = "Empty";
             return;
@@ -76,6 +76,6 @@ public class MenuItemG : MonoBehaviour {
     }
 
 	public void Select() {
-		WeaponDetails.Show(sid, Exist);
+		WeaponDetails.Show(itemId, Exist);
 	}
 }
