@@ -9,12 +9,12 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Menu jobs run the example in a new folder and type its commands; terrain jobs and the rules run
-/// in this process, on the example's scenes.
+/// Menu tests run the example in a new folder and type its commands; terrain tests and the rules
+/// run in this process, on the example's scenes.
 /// </summary>
-public class JobTests : IDisposable {
+public class GameTests : IDisposable {
 
-    static JobTests() => SceneManager.sceneLoaded += Host.Build;
+    static GameTests() => SceneManager.sceneLoaded += Host.Build;
 
     static readonly string today = DateTime.Today.ToString("O"), twoDaysAgo = DateTime.Today.AddDays(-2).ToString("O");
     static string dir;
